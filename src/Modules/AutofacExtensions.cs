@@ -1,0 +1,34 @@
+using System;
+using System.Linq;
+using System.Linq.Expressions;
+using Autofac;
+using Autofac.Builder;
+using Autofac.Core;
+using Autofac.Core.Lifetime;
+using VALNEVIK.Huxley.VersionIndependent.Utilities;
+
+namespace VALNEVIK.Huxley.Library.Services.Modules
+{
+    public static class AutofacExtensions
+    {
+        /// <summary>
+        /// Shares one instance per nearest enclosing scope whose tag equals any of the given tags.
+        /// An empty tag list matches no scope, so resolution then fails.
+        /// </summary>
+        public static IRegistrationBuilder<TLimit, TActivatorData, TRegistrationStyle> InstancePerMatchingLifetimeScopes<TLimit, TActivatorData, TRegistrationStyle>(
+            this IRegistrationBuilder<TLimit, TActivatorData, TRegistrationStyle> builder,
+            params object[] lifetimeScopeTags)
+        {
+            if (lifetimeScopeTags == null)
+            {
+                throw new ArgumentNullException("lifetimeScopeTags");
+            }
+            builder.RegistrationData.Sharing = InstanceSharing.Shared;
+
+            // The tag array is captured by the lambda and checked on every resolution. It is
+            // compared with Equals, so tags need value equality.
+            builder.RegistrationData.Lifetime = new MatchingScopeLifetime(scope => Enumerable.Any(lifetimeScopeTags, tag => tag.Equals(scope.Tag)));
+            return builder;
+        }
+    }
+}
