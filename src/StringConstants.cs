@@ -44,5 +44,10 @@ namespace VALNEVIK.Huxley.Library.Services
         /// The compay DB version mapping file name
         /// </summary>
         internal const string CompanyDBVersionMappingFileName = "CompanyDbVersionMapping.xml";
+
+        /// <summary>
+        /// The extension of the library's company files
+        /// </summary>
+        internal const string CompanyFileExtension = ".hcf";
     }
 }

@@ -25,9 +25,9 @@ namespace VALNEVIK.Huxley.Library.Services.Modules
             }
             builder.RegistrationData.Sharing = InstanceSharing.Shared;
 
-            // The tag array is captured by the lambda and checked on every resolution. It is
-            // compared with Equals, so tags need value equality.
-            builder.RegistrationData.Lifetime = new MatchingScopeLifetime(scope => Enumerable.Any(lifetimeScopeTags, tag => tag.Equals(scope.Tag)));
+            // Autofac compares the tags with the scope's tag using Equals, so tags need value
+            // equality.
+            builder.RegistrationData.Lifetime = new MatchingScopeLifetime(lifetimeScopeTags);
             return builder;
         }
     }

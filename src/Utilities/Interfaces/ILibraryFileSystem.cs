@@ -1,0 +1,22 @@
+using System.Collections.Generic;
+
+namespace VALNEVIK.Huxley.Library.Utilities.Interfaces
+{
+    /// <summary>
+    /// The library's folders and company files, outside the operation folders.
+    /// </summary>
+    public interface ILibraryFileSystem
+    {
+        string RootPath { get; }
+
+        /// <summary>
+        /// Gets each library folder, relative to the root.
+        /// </summary>
+        IEnumerable<string> GetFolders();
+
+        /// <summary>
+        /// Gets each company file, relative to the root.
+        /// </summary>
+        IEnumerable<string> GetCompanyFiles();
+    }
+}
