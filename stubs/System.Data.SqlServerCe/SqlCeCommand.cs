@@ -14,8 +14,7 @@ namespace System.Data.SqlServerCe
 
         public SqlCeCommand(string commandText, SqlCeConnection connection)
         {
-            // A locked file fails at once, as a file sharing violation does.
-            _command = new SqliteCommand(commandText, connection.Connection) { CommandTimeout = 0 };
+            _command = new SqliteCommand(commandText, connection.Connection);
         }
 
         public DbDataReader ExecuteReader()

@@ -30,7 +30,8 @@ namespace System.Data.SqlServerCe
 
             try
             {
-                Connection = new SqliteConnection(string.Format("Data Source={0};FailIfMissing=True", _dataSource));
+                // A locked file fails at once, as a file sharing violation does.
+                Connection = new SqliteConnection(string.Format("Data Source={0};FailIfMissing=True;Default Timeout=0", _dataSource));
                 Connection.Open();
             }
             catch (SqliteException ex)
