@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using VALNEVIK.Huxley.Library.FileMetaData;
 using VALNEVIK.Huxley.Library.MetadataCache.Model;
@@ -89,31 +90,35 @@ namespace VALNEVIK.Huxley.Library.MetadataCache
                     _libraryWatcher.EnableRaisingEvents = true;
                 }
 
+                var folders = _libraryFileSystem.GetFolders().ToList();
                 var companyFiles = new List<CompanyFile>();
 
-                foreach (var relativePath in _libraryFileSystem.GetCompanyFiles())
+                foreach (var folder in folders.Prepend(string.Empty))
                 {
-                    var companyFile = new CompanyFile
+                    foreach (var fileName in _libraryFileSystem.GetCompanyFiles(folder))
                     {
-                        RelativeFilePath = Path.GetDirectoryName(relativePath),
-                        FileName = Path.GetFileName(relativePath)
-                    };
-                    var cached = _metadataCacheService.GetCompanyFileByPathAndName(companyFile.RelativeFilePath, companyFile.FileName);
-                    companyFile.ApiId = cached == null ? Guid.NewGuid() : cached.ApiId;
+                        var cached = _metadataCacheService.GetCompanyFileByPathAndName(folder, fileName);
+                        var companyFile = new CompanyFile
+                        {
+                            ApiId = cached == null ? Guid.NewGuid() : cached.ApiId,
+                            RelativeFilePath = folder,
+                            FileName = fileName
+                        };
 
-                    try
-                    {
-                        ReadMetadata(companyFile, Path.Combine(rootPath, relativePath));
-                    }
-                    catch (Exception ex)
-                    {
-                        Logger.ErrorException("Caught Exception while reading the metadata of " + relativePath, ex);
-                    }
+                        try
+                        {
+                            ReadMetadata(companyFile, Path.Combine(rootPath, folder, fileName));
+                        }
+                        catch (Exception ex)
+                        {
+                            Logger.ErrorException("Caught Exception while reading the metadata of " + Path.Combine(folder, fileName), ex);
+                        }
 
-                    companyFiles.Add(companyFile);
+                        companyFiles.Add(companyFile);
+                    }
                 }
 
-                _metadataCacheService.Update(new List<string>(_libraryFileSystem.GetFolders()), companyFiles);
+                _metadataCacheService.Update(folders, companyFiles);
             }
             finally
             {

@@ -26,20 +26,20 @@ namespace VALNEVIK.Huxley.Library.Utilities.FileSystem
 
         public IEnumerable<string> GetFolders()
         {
+            var rootPath = RootPath;
             var operationFolders = Enum.GetNames(typeof(OperationType));
 
-            return GetFolders(RootPath, string.Empty)
-                .Where(folder => !operationFolders.Contains(folder.Split(Path.DirectorySeparatorChar)[0], StringComparer.OrdinalIgnoreCase))
+            // The operation folders are left out with all that they hold.
+            return Directory.GetDirectories(rootPath).Select(Path.GetFileName)
+                .Where(folder => !operationFolders.Contains(folder, StringComparer.OrdinalIgnoreCase))
+                .SelectMany(folder => GetFolders(rootPath, folder).Prepend(folder))
                 .ToList();
         }
 
-        public IEnumerable<string> GetCompanyFiles()
+        public IEnumerable<string> GetCompanyFiles(string folder)
         {
-            var rootPath = RootPath;
-
-            return GetFolders().Prepend(string.Empty)
-                .SelectMany(folder => Directory.GetFiles(Path.Combine(rootPath, folder), "*" + StringConstants.CompanyFileExtension)
-                    .Select(file => Path.Combine(folder, Path.GetFileName(file))))
+            return Directory.GetFiles(Path.Combine(RootPath, folder), "*" + StringConstants.CompanyFileExtension)
+                .Select(Path.GetFileName)
                 .ToList();
         }
 

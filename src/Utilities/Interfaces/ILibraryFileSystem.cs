@@ -15,8 +15,8 @@ namespace VALNEVIK.Huxley.Library.Utilities.Interfaces
         IEnumerable<string> GetFolders();
 
         /// <summary>
-        /// Gets each company file, relative to the root.
+        /// Gets the names of the company files in a library folder, given relative to the root.
         /// </summary>
-        IEnumerable<string> GetCompanyFiles();
+        IEnumerable<string> GetCompanyFiles(string folder);
     }
 }
