@@ -123,7 +123,6 @@ namespace VALNEVIK.Huxley.Library.Utilities
                 var destination = Path.Combine(GetLibraryRoot(true), folderPath);
                 // Entries are named with '/', and share the company file's name but for the extension.
                 var entryName = restoreFile.Replace('\\', '/');
-                var entryStem = entryName.Substring(0, entryName.Length - Path.GetExtension(entryName).Length);
 
                 using (var zipFile = ZipFile.Read(Path.Combine(GetOperationLocalPath(OperationType.Restore), backupFileName)))
                 {
@@ -132,7 +131,7 @@ namespace VALNEVIK.Huxley.Library.Utilities
                         throw new FileNotFoundException("The company file is not in the backup.", restoreFile);
                     }
 
-                    foreach (var entry in zipFile.Entries.Where(e => e.FileName.Substring(0, e.FileName.Length - Path.GetExtension(e.FileName).Length) == entryStem))
+                    foreach (var entry in zipFile.Entries.Where(e => Path.ChangeExtension(e.FileName, null) == Path.ChangeExtension(entryName, null)))
                     {
                         var content = new MemoryStream();
                         entry.ExtractWithPassword(content, password);
