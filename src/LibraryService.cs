@@ -104,9 +104,11 @@ namespace VALNEVIK.Huxley.Library.Services
         {
             Logger.Debug("Entering - CreateNewCompanyFile(newCompanyFileSettings={0})", newCompanyFileSettings);
 
+            ILibraryAccessService communicator = null;
+
             try
             {
-                var communicator = GetVersionedLibraryAccessProxy();
+                communicator = GetVersionedLibraryAccessProxy();
 
                 return communicator.CreateNewCompanyFile(_libraryAccess.GetLibraryRoot(true), newCompanyFileSettings);
             }
@@ -117,6 +119,7 @@ namespace VALNEVIK.Huxley.Library.Services
             }
             finally
             {
+                CloseVersionedLibraryAccessProxy(communicator);
                 Logger.Debug("Leaving - CreateNewCompanyFile()");
             }
         }
@@ -562,9 +565,11 @@ namespace VALNEVIK.Huxley.Library.Services
         {
             Logger.Debug("Entering - UpgradeCompanyFile(companyFilePath={0}, userName={1})", companyFilePath, userName);
 
+            ILibraryAccessService communicator = null;
+
             try
             {
-                var communicator = GetVersionedLibraryAccessProxy();
+                communicator = GetVersionedLibraryAccessProxy();
 
                 communicator.UpgradeCompanyFile(_libraryAccess.GetLibraryRoot(true), companyFilePath, userName, password);
             }
@@ -575,6 +580,7 @@ namespace VALNEVIK.Huxley.Library.Services
             }
             finally
             {
+                CloseVersionedLibraryAccessProxy(communicator);
                 Logger.Debug("Leaving - UpgradeCompanyFile()");
             }
         }
@@ -677,9 +683,11 @@ namespace VALNEVIK.Huxley.Library.Services
         {
             Logger.Debug("Entering - GetDataFileGuid(filePath={0})", filePath);
 
+            ILibraryAccessService communicator = null;
+
             try
             {
-                var communicator = GetVersionedLibraryAccessProxy();
+                communicator = GetVersionedLibraryAccessProxy();
                 return communicator.GetDataFileGuid(filePath);
             }
             catch (Exception exception)
@@ -689,6 +697,7 @@ namespace VALNEVIK.Huxley.Library.Services
             }
             finally
             {
+                CloseVersionedLibraryAccessProxy(communicator);
                 Logger.Debug("Leaving - GetDataFileGuid()");
             }
         }
@@ -784,10 +793,45 @@ namespace VALNEVIK.Huxley.Library.Services
             var serverUri = new Uri(serverUriString);
             var endpointUri = new Uri(string.Format(CultureInfo.InvariantCulture, endpointUriFormat, serverUri.OriginalString, StringConstants.LibraryAccessNamedPipeName));
 
-            var result = ChannelFactory<ILibraryAccessService>.CreateChannel(new NetNamedPipeBinding(), new EndpointAddress(endpointUri, addressHeader));
+            var factory = new ChannelFactory<ILibraryAccessService>(new NetNamedPipeBinding(), new EndpointAddress(endpointUri, addressHeader));
+            var result = factory.CreateChannel();
+
+            // The factory serves this one channel, so it is closed when the channel is closed or aborted.
+            ((ICommunicationObject)result).Closed += (sender, e) => factory.Close();
 
             ((IContextChannel)result).OperationTimeout = TimeSpan.FromMinutes(3);
             return result;
+        }
+
+        /// <summary>
+        /// Closes the versioned library access proxy, or aborts it when it is faulted or can't be closed.
+        /// </summary>
+        /// <param name="proxy">The proxy, or null when none was made.</param>
+        private static void CloseVersionedLibraryAccessProxy(ILibraryAccessService proxy)
+        {
+            var channel = (ICommunicationObject)proxy;
+
+            if (channel == null)
+            {
+                return;
+            }
+
+            try
+            {
+                if (channel.State != CommunicationState.Faulted)
+                {
+                    channel.Close();
+                    return;
+                }
+            }
+            catch (CommunicationException)
+            {
+            }
+            catch (TimeoutException)
+            {
+            }
+
+            channel.Abort();
         }
 
         /// <summary>

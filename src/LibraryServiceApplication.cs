@@ -90,7 +90,7 @@ namespace VALNEVIK.Huxley.Library.Services
 
         /// <summary>
         /// _started is set only after every step succeeds, so a failure partway through leaves the
-        /// application counted as not started.
+        /// application counted as not started, with the metadata cache stopped again.
         /// </summary>
         public void StartApplication()
         {
@@ -108,8 +108,18 @@ namespace VALNEVIK.Huxley.Library.Services
             // arrives.
             _ownedMetadataCacheManager.Value.RequestFullLibraryScan();
 
-            _selfHostServer = HostLibraryServices();
-            _selfHostServer.StartServices();
+            try
+            {
+                _selfHostServer = HostLibraryServices();
+                _selfHostServer.StartServices();
+            }
+            catch
+            {
+                // Not counted as started, so StopApplication won't run: the cache is stopped here.
+                _ownedMetadataCacheManager.Value.Stop();
+                _ownedMetadataCacheManager.Dispose();
+                throw;
+            }
 
             _started = true;
         }
