@@ -166,8 +166,7 @@ namespace VALNEVIK.Huxley.Library.Services
                     return _metadataCacheService.GetAllCompanyFiles();
                 });
 
-                var companyFileInfos = companyFiles.Select(MapToCompanyFileInfo).ToArray();
-                return companyFileInfos;
+                return companyFiles.Select(MapToCompanyFileInfo).ToArray();
             }
             finally
             {
@@ -787,11 +786,9 @@ namespace VALNEVIK.Huxley.Library.Services
         /// <returns>ILibraryAccessService</returns>
         private ILibraryAccessService GetVersionedLibraryAccessProxy()
         {
-            const string endpointUriFormat = "{0}/{1}";
             var addressHeader = AddressHeader.CreateAddressHeader(StringConstants.ApplicationLicenceXmlHeaderName, HeaderNamespace, _licenceXml);
-            var serverUriString = string.Format("net.pipe://localhost/HuxleyServer-{0}", _versionNo);
-            var serverUri = new Uri(serverUriString);
-            var endpointUri = new Uri(string.Format(CultureInfo.InvariantCulture, endpointUriFormat, serverUri.OriginalString, StringConstants.LibraryAccessNamedPipeName));
+            var serverUri = new Uri(string.Format(StringConstants.LibraryAccessNamePipeUri, _versionNo));
+            var endpointUri = new Uri(string.Format(CultureInfo.InvariantCulture, StringConstants.EndpointUriFormat, serverUri.OriginalString, StringConstants.LibraryAccessNamedPipeName));
 
             var factory = new ChannelFactory<ILibraryAccessService>(new NetNamedPipeBinding(), new EndpointAddress(endpointUri, addressHeader));
             var result = factory.CreateChannel();
@@ -868,8 +865,8 @@ namespace VALNEVIK.Huxley.Library.Services
         }
 
         /// <summary>
-        /// This method handles all exceptions other than fault1 exception
-        /// and throw to fault1 exception
+        /// This method handles all exceptions other than FaultException
+        /// and throws them as a FaultException
         /// </summary>
         /// <param name="executeInTryBlock">executeInTryBlock</param>
         private static void HandleServerUtilitiesException(Action executeInTryBlock)
@@ -882,8 +879,8 @@ namespace VALNEVIK.Huxley.Library.Services
         }
 
         /// <summary>
-        /// This method handles all exceptions other than fault1 exception
-        /// and throw to fault1 exception
+        /// This method handles all exceptions other than FaultException
+        /// and throws them as a FaultException
         /// </summary>
         /// <typeparam name="T">Type of the response</typeparam> 
         /// <param name="executeInTryBlock">method delegate</param>
