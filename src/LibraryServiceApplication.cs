@@ -152,7 +152,7 @@ namespace VALNEVIK.Huxley.Library.Services
                 bool enableCompression;
                 // A missing or unparsable setting turns compression on. Only "true" or "false" in
                 // any letter case overrides the default.
-                if (!bool.TryParse(ConfigurationManager.AppSettings["EnableCompression"], out enableCompression))
+                if (!bool.TryParse(ConfigurationManager.AppSettings[StringConstants.EnableCompression], out enableCompression))
                 {
                     enableCompression = true;
                 }
@@ -192,7 +192,7 @@ namespace VALNEVIK.Huxley.Library.Services
             {
                 Logger.ErrorException(string.Format(
                     "Caught Exception while attempting to start hosting Library Service type {0}",
-                    (typeof(LibraryService)).FullName), ex);
+                    typeof(LibraryService).FullName), ex);
                 throw;
             }
             finally
